@@ -381,9 +381,8 @@ namespace LANNOTRA
             // Checking the box here with actived set also calls SetWDT(1) through its handler,
             // before the SetWDT below runs.
             ckWDTEnable.Checked = true;
-            // This passes the stored wdtEnable, which UpdateWDT clears after a timeout, so the
-            // timer may be written as disabled here.
-            SetWDT(wdtEnable);
+            // The last write carries the enable the box was just set to, so the watchdog goes on.
+            SetWDT(1);
         }
 
         private void btnSetTimer_Click(object sender, System.EventArgs e)

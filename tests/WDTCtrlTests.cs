@@ -102,6 +102,8 @@ public class WDTCtrlTests : IDisposable
         Click("btnResetWDT");
         Assert.False(stub.Latched);
         Assert.True(Box("ckHostOK").Checked);
+        Assert.True(stub.Enabled);
+        Assert.Equal(5, stub.WdtTimeout);
     }
 
     [Fact]
