@@ -20,7 +20,7 @@ namespace LANNOTRA
         public static short GetWDTStatus(CIO gIO, ref CmdDebug cmd, ref bool timeout)
         {
             string data;
-            int status = 0;
+            ushort status = 0;
             short ret = Send(gIO, ref cmd, "0", out data);
             if (ret == 0 && !ParseHex(data, out status)) ret = -2;
             if (ret == 0) timeout = (status & 0x04) != 0;
@@ -37,9 +37,9 @@ namespace LANNOTRA
         {
             string data;
             short ret = Send(gIO, ref cmd, "2", out data);
-            int value = 0;
+            ushort value = 0;
             if (ret == 0 && (data.Length < 3 || (data[0] != '0' && data[0] != '1')
-                || !ParseHex(data.Substring(1), out value) || value > 0xFFFF))
+                || !ParseHex(data.Substring(1), out value)))
                 ret = -2;
             if (ret == 0)
             {
@@ -83,9 +83,9 @@ namespace LANNOTRA
             return 0;
         }
 
-        private static bool ParseHex(string text, out int value)
+        private static bool ParseHex(string text, out ushort value)
         {
-            return int.TryParse(text, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out value);
+            return ushort.TryParse(text, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out value);
         }
     }
 }
