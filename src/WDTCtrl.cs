@@ -265,10 +265,14 @@ namespace LANNOTRA
             ret = DIOProtocol.ResetWDT(gIO, ref cmdResetWDT);
 
             // WDT03 takes the timeout as a raw integer in the field's own units, while the other
-            // modules take tenths of a second, so 2.5 typed in becomes 25. A value that does not
-            // parse as an unsigned 16-bit integer throws here on WDT03.
+            // modules take tenths of a second, so 2.5 typed in becomes 25. Text that does not
+            // parse (on WDT03 also a decimal or a value above 65535) is written as 0.
             if (gIO.module.ID == "WDT03")
-                wdtTimeout = (short)System.Convert.ToUInt16(txtWDTTime.Text);
+            {
+                ushort raw;
+                ushort.TryParse(txtWDTTime.Text, out raw);
+                wdtTimeout = (short)raw;
+            }
             else
                 wdtTimeout = (short)(Utility.Str2Float(txtWDTTime.Text) * 10);
             CmdDebug cmdSetWDT = new CmdDebug("SetWDTTimeoutStatus");

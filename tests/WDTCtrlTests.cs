@@ -160,12 +160,14 @@ public class WDTCtrlTests : IDisposable
         Assert.False(page.UpdateWDT());
     }
 
-    [Fact]
-    public void TextThatIsNotANumberWritesTimeoutZero()
+    [Theory]
+    [InlineData("8KE4", "2,5s")]
+    [InlineData("WDT03", "2.5")]
+    public void TextThatIsNotANumberWritesTimeoutZero(string id, string text)
     {
         stub.WdtTimeout = 25;
-        Open("8KE4");
-        page.Controls["txtWDTTime"].Text = "2,5s";
+        Open(id);
+        page.Controls["txtWDTTime"].Text = text;
         Click("btnSetTimer");
         Assert.Equal(0, stub.WdtTimeout);
     }
