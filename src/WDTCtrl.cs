@@ -31,8 +31,8 @@ namespace LANNOTRA
         private System.ComponentModel.IContainer components = null;
 
         private CIO gIO;
-        private short wdtTimeout = (short)255;
-        private short wdtEnable = (short)0;
+        private short wdtTimeout = 255;
+        private short wdtEnable = 0;
         private bool actived = false;
 
         //global=============================
@@ -191,8 +191,8 @@ namespace LANNOTRA
             //
             // cboEnWDT
             //
-            this.cboEnWDT.Items.Add((object)("Disable WDT"));
-            this.cboEnWDT.Items.Add((object)("Enable WDT"));
+            this.cboEnWDT.Items.Add("Disable WDT");
+            this.cboEnWDT.Items.Add("Enable WDT");
             this.cboEnWDT.Location = new System.Drawing.Point(304, 244);
             this.cboEnWDT.Name = "cboEnWDT";
             this.cboEnWDT.Size = new System.Drawing.Size(123, 23);
@@ -232,17 +232,17 @@ namespace LANNOTRA
             //
             this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
-            this.Controls.Add((System.Windows.Forms.Control)this.ckEnOverwrite);
-            this.Controls.Add((System.Windows.Forms.Control)this.btnStop);
-            this.Controls.Add((System.Windows.Forms.Control)this.btnSetTimer);
-            this.Controls.Add((System.Windows.Forms.Control)this.cboEnWDT);
-            this.Controls.Add((System.Windows.Forms.Control)this.lbWDTSec);
-            this.Controls.Add((System.Windows.Forms.Control)this.btnResetWDT);
-            this.Controls.Add((System.Windows.Forms.Control)this.ckHostOK);
-            this.Controls.Add((System.Windows.Forms.Control)this.ckWDTEnable);
-            this.Controls.Add((System.Windows.Forms.Control)this.txtWDTTime);
-            this.Controls.Add((System.Windows.Forms.Control)this.lbWDT);
-            this.Controls.Add((System.Windows.Forms.Control)this.btnSetWDT);
+            this.Controls.Add(this.ckEnOverwrite);
+            this.Controls.Add(this.btnStop);
+            this.Controls.Add(this.btnSetTimer);
+            this.Controls.Add(this.cboEnWDT);
+            this.Controls.Add(this.lbWDTSec);
+            this.Controls.Add(this.btnResetWDT);
+            this.Controls.Add(this.ckHostOK);
+            this.Controls.Add(this.ckWDTEnable);
+            this.Controls.Add(this.txtWDTTime);
+            this.Controls.Add(this.lbWDT);
+            this.Controls.Add(this.btnSetWDT);
             this.Name = "WDTCtrl";
             this.Size = new System.Drawing.Size(467, 283);
             this.ResumeLayout(false);
@@ -303,7 +303,7 @@ namespace LANNOTRA
                 else
                     txtWDTTime.Text = Utility.Float2Str((float)val / 10, 1, 2);
                 wdtEnable = valEn;
-                if (valEn == (short)1)
+                if (valEn == 1)
                     ckWDTEnable.Checked = true;
                 else
                     ckWDTEnable.Checked = false;
@@ -313,7 +313,7 @@ namespace LANNOTRA
                 ret = DIOProtocol.GetWDTOverwrite(gIO, ref cmdGetWDT, ref valOverwrite);
                 if (ret == 0)
                 {
-                    if (valOverwrite == (short)1)
+                    if (valOverwrite == 1)
                         ckEnOverwrite.Checked = true;
                     else
                         ckEnOverwrite.Checked = false;
@@ -344,15 +344,15 @@ namespace LANNOTRA
             {
                 // The config is reread only on the first timeout seen while enabled. Clearing
                 // wdtEnable afterwards stops it being reread on every later poll.
-                if (wdtEnable == (short)1)
+                if (wdtEnable == 1)
                 {
                     GetWDTConfig();
-                    wdtEnable = (short)0;
+                    wdtEnable = 0;
                 }
 
                 EventCenter.ConfigEvent(EventCenter.ESource.WAIT,
-                    String.Format("Warning,Host WDT Timeout!"),
-                    String.Format("Module Enter Safe Value,Clear WDT Status Before Output")); 
+                    "Warning,Host WDT Timeout!",
+                    "Module Enter Safe Value,Clear WDT Status Before Output"); 
             }
 
             gIO.wdtTimeout = timeout;
