@@ -257,12 +257,10 @@ namespace LANNOTRA
 
         private void SetWDT(short en)
         {
-            short ret = 0;
-
             // The status is reset before the new timeout is written, so the timer restarts from
             // the new value rather than from a latched timeout.
             CmdDebug cmdResetWDT = new CmdDebug("ResetWDT");
-            ret = DIOProtocol.ResetWDT(gIO, ref cmdResetWDT);
+            DIOProtocol.ResetWDT(gIO, ref cmdResetWDT);
 
             // WDT03 takes the timeout as a raw integer in the field's own units, while the other
             // modules take tenths of a second, so 2.5 typed in becomes 25. Text that does not
@@ -276,7 +274,7 @@ namespace LANNOTRA
             else
                 wdtTimeout = (short)(Utility.Str2Float(txtWDTTime.Text) * 10);
             CmdDebug cmdSetWDT = new CmdDebug("SetWDTTimeoutStatus");
-            ret = DIOProtocol.SetWDTTimer(gIO
+            DIOProtocol.SetWDTTimer(gIO
                 , ref cmdSetWDT
                 , wdtTimeout
                 , en);
@@ -330,13 +328,12 @@ namespace LANNOTRA
         /// </summary>
         public bool UpdateWDT()
         {
-            short ret = 0;
             bool timeout = false;
 
             if (ckHostOK.Checked) HostOK();
             
             CmdDebug cmdGetWDTStatus = new CmdDebug("GetWDTStatus");
-            ret = DIOProtocol.GetWDTStatus(gIO, ref cmdGetWDTStatus, ref timeout);
+            DIOProtocol.GetWDTStatus(gIO, ref cmdGetWDTStatus, ref timeout);
 
             // The warning is raised on every poll that still reports a timeout, until the status
             // is reset.
@@ -361,23 +358,19 @@ namespace LANNOTRA
 
         private void HostOK()
         {
-            short ret = 0;
-
             CmdDebug cmdHostOK = new CmdDebug("HostOK");
 
             // The keep-alive is sent only when useProtocol is 0.
             if (gIO.useProtocol == 0)
             {
-                ret = DIOProtocol.HostOK(gIO, ref cmdHostOK);
+                DIOProtocol.HostOK(gIO, ref cmdHostOK);
             }
         }
 
         private void btnResetWDT_Click(object sender, System.EventArgs e)
         {
-            short ret = 0;
-
             CmdDebug cmdResetWDT = new CmdDebug("ResetWDT");
-            ret = DIOProtocol.ResetWDT(gIO, ref cmdResetWDT);
+            DIOProtocol.ResetWDT(gIO, ref cmdResetWDT);
 
             // Resetting turns keep-alives back on for non-protocol modules, so the timer does not
             // expire again straight away.
@@ -423,11 +416,9 @@ namespace LANNOTRA
         }
         private void SetWDTOverwrite(short status)
         {
-            short ret = 0;
-
             CmdDebug cmdResetWDTTime = new CmdDebug("SetWDTOverwrite");
 
-            ret = DIOProtocol.SetWDTOverWrite(gIO, ref cmdResetWDTTime, status);
+            DIOProtocol.SetWDTOverWrite(gIO, ref cmdResetWDTTime, status);
         }
 
     }
