@@ -416,9 +416,9 @@ namespace LANNOTRA
         }
         private void SetWDTOverwrite(short status)
         {
-            CmdDebug cmdResetWDTTime = new CmdDebug("SetWDTOverwrite");
+            CmdDebug cmdSetWDTOverwrite = new CmdDebug("SetWDTOverwrite");
 
-            DIOProtocol.SetWDTOverWrite(gIO, ref cmdResetWDTTime, status);
+            DIOProtocol.SetWDTOverWrite(gIO, ref cmdSetWDTOverwrite, status);
         }
 
     }
